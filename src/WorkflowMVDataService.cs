@@ -18,7 +18,7 @@ namespace MVDataService
         public event EventHandler<MVDataAvailableArgs> MVDataUpdate
         {
             // Synchronized accessors lock on this instance, so handler changes are serialized
-            // against each other but not against the raise in RaiseMVDataUpdateEvent.
+            // against each other; RaiseMVDataUpdateEvent reads the delegate once, so needs no lock.
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
@@ -58,10 +58,8 @@ namespace MVDataService
                     // be added to it below.
                     _workflowRuntime.AddService(_dataExchangeService);
                 }
-                // The connector is looked up on the runtime passed in, not the stored one, so a
-                // second runtime makes a fresh connector even though the exchange service stays
-                // bound to the first.
-                MVDataConnector tempConnector = (MVDataConnector)workflowRuntime.GetService(typeof(MVDataConnector));
+                // The connector is looked up on the stored runtime, where the exchange service puts it.
+                MVDataConnector tempConnector = (MVDataConnector)_workflowRuntime.GetService(typeof(MVDataConnector));
                 if (tempConnector == null)
                 {
                     _dataConnector = new MVDataConnector();
@@ -131,7 +129,7 @@ namespace MVDataService
             _workflowRuntime.GetWorkflow(_instanceID);
             // The event args carry _instanceID so the exchange service routes the event to that
             // workflow instance.
-            if (_MVDataUpdate != null) _MVDataUpdate(this, new MVDataAvailableArgs(_instanceID));
+            _MVDataUpdate?.Invoke(this, new MVDataAvailableArgs(_instanceID));
         }
         //MVDataUpdate
 

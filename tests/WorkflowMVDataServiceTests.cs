@@ -26,6 +26,22 @@ namespace MVDataService.Tests
         }
 
         [Fact]
+        public void RegisterOnASecondRuntimeKeepsTheConnectorThatWorkflowsReach()
+        {
+            WorkflowMVDataService service = WorkflowMVDataService.CreateDataService(Guid.NewGuid(), _runtime);
+            WorkflowMVDataService.CreateDataService(Guid.NewGuid(), new WorkflowRuntime());
+            DataSet parts = new DataSet("Parts");
+            DataSet read = null;
+            EventHandler<MVDataAvailableArgs> handler = (sender, e) => read = service.Read();
+            service.MVDataUpdate += handler;
+
+            ((IMVDataService)_runtime.GetService(typeof(IMVDataService))).MVDataUpdate(parts);
+            service.MVDataUpdate -= handler;
+
+            Assert.Same(parts, read);
+        }
+
+        [Fact]
         public void LookUpThrowsBeforeRegisterThenReturnsTheService()
         {
             Assert.Equal("Error configuring data service...service cannot be null.", _lookupBeforeRegister.Message);
