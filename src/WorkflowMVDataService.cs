@@ -197,7 +197,7 @@ namespace MVDataService
 
         #endregion
 
-        #region Implementation of IMVDataService (ExternalDataEventService conventions)
+        #region Implementation of IMVDataService (ExternalDataExchangeService conventions)
 
         /// <summary>
         /// Stores the data before raising the event so a handler that calls Read sees the new table
